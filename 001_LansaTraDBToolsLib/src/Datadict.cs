@@ -622,6 +622,66 @@ namespace LansaTra.DBToolsLib
 
 
         /// <summary>
+        /// serialize a DCTTABLE structure into the DATADICT.TABLEDATA layout that
+        /// ParseDDTableData reads
+        /// </summary>
+        /// <param name="dcttbl">DCT table record</param>
+        /// <returns>table data</returns>
+        private static byte[] BuildDDTableData(DCTTABLE dcttbl)
+        {
+            int len = OFFSET_FIELD_INFO + (dcttbl.numFields + 1) * 18;
+            byte[] tblrec = new byte[len];
+            BitConverter.GetBytes((ushort)OFFSET_TABLE_INFO).CopyTo(tblrec, 0);
+            BitConverter.GetBytes((ushort)len).CopyTo(tblrec, 2);
+
+            DDTable ddtable = new DDTable()
+            {
+                sName = Utility.StringToBytes(dcttbl.tableName.PadRight(8)),
+                wRecordLength = dcttbl.reclen,
+                wNoOfFields = dcttbl.numFields,
+                wNoOfKeys = dcttbl.numKeys,
+                wFlags = dcttbl.flgs,
+                wFirstAuditField = dcttbl.firstAuditFld,
+                wAuditStampOffset = (dcttbl.flgs & DCTTABLE.AUDIT_STAMP_FLAG) != 0 ? dcttbl.fields[dcttbl.firstAuditFld].offset : (ushort)0,
+                wTotalKeySegments = getTotalNumberOfKeySegments(dcttbl),
+            };
+            int ndx = OFFSET_TABLE_INFO;
+            StructureToByteArray(ddtable).CopyTo(tblrec, ndx);
+            ndx += Marshal.SizeOf(typeof(DDTable));
+
+            for (int k = 0; k < dcttbl.numKeys; k++)
+            {
+                DDKey ddkey = new DDKey()
+                {
+                    wFlags = dcttbl.keys[k].flgs,
+                    wNoOfSegments = dcttbl.keys[k].numSegments,
+                    Segments = new ushort[10],
+                };
+                Array.Copy(dcttbl.keys[k].segments, ddkey.Segments, dcttbl.keys[k].numSegments);
+                StructureToByteArray(ddkey).CopyTo(tblrec, ndx);
+                ndx += Marshal.SizeOf(typeof(DDKey));
+            }
+
+            ndx = OFFSET_FIELD_INFO;
+            foreach (DCTFIELD fld in dcttbl.fields)
+            {
+                DDField ddfield = new DDField()
+                {
+                    sName = Utility.StringToBytes(fld.fieldName.PadRight(10)),
+                    wOffset = fld.offset,
+                    wLength = fld.length,
+                    wType = fld.type,
+                    wDecimals = fld.numDecimals,
+                };
+                StructureToByteArray(ddfield).CopyTo(tblrec, ndx);
+                ndx += Marshal.SizeOf(typeof(DDField));
+            }
+
+            return tblrec;
+        }
+
+
+        /// <summary>
         /// serialize struct object into a binary format
         /// </summary>
         /// <param name="obj">struct object</param>

@@ -97,8 +97,8 @@ namespace LansaTra.DBToolsLib
 
             // delete all the files in the data subdir if the subdir exists
             DirectoryInfo di = null;
-            // If deletion fails, e.g. the data folder is missing or not empty, the method returns
-            // early and the in-memory state is kept.
+            // If deletion fails, e.g. the data folder is not empty, the method returns early and
+            // the in-memory state is kept.
             try
             {
                 di = new DirectoryInfo(_dataPath);
@@ -106,10 +106,10 @@ namespace LansaTra.DBToolsLib
                 {
                     DeleteDataFiles(di, "*.REC");
                     DeleteDataFiles(di, "*.CSV");
-                }
 
-                // delete the data subdir
-                Directory.Delete(_dataPath);
+                    // delete the data subdir
+                    Directory.Delete(_dataPath);
+                }
             }
             catch
             {
