@@ -466,7 +466,7 @@ namespace LansaTra {
                         OptFldSetup gl = _allOptFldsSetup[item.moduleId].FirstOrDefault(of => of.location.ToString() == item.t.Location && of.name == optfld.name);
                         insert = $"insert into [{item.t.Name}] select {keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
                             $"@value, {(int)optfld.type}, {optfld.length}, {optfld.decimals}, {allowNull}, {valid}, " +
-                            $"{gl.autoInsert}, {gl.required}, 1 from [#tMISSING]";
+                            $"{(gl.autoInsert ? 1 : 0)}, {(gl.required ? 1 : 0)}, 1 from [#tMISSING]";
                         break;
 
                     case "GLPOSTO":
@@ -510,21 +510,21 @@ namespace LansaTra {
 
         /// <summary>
         /// Builds the sortable text form of a value from the validated string. The value must
-        /// already be normalized by IsValidValue, because Convert.ToUInt64 and Convert.ToUInt32
-        /// throw on a decimal point, a minus sign or blank text. Text is returned unchanged.
+        /// already be normalized by IsValidValue, in the invariant culture. Text is returned
+        /// unchanged.
         /// </summary>
         private string GetSortedValue(OptFld optfld, string value) {
             string sortedVal;
             switch (optfld.type) {
             case OptFld.Type.Number:
             case OptFld.Type.Amount:
-                UInt64 ui64 = Convert.ToUInt64(value);
+                decimal dec = decimal.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
                 if (optfld.type == OptFld.Type.Amount) {
                     // Amounts are scaled by 1000 before the offset. Example: 12 becomes 12000,
                     // then 1000000000000011999.
-                    ui64 *= 1000;
+                    dec *= 1000;
                 }
-                ui64 += 999999999999999999;
+                UInt64 ui64 = (UInt64)((Int64)dec + 999999999999999999);
                 sortedVal = ui64.ToString();
                 sortedVal = sortedVal.PadLeft(60 - sortedVal.Length, '0');
                 break;
@@ -541,9 +541,8 @@ namespace LansaTra {
                 sortedVal = sortedVal.PadLeft(60 - sortedVal.Length, '0');
                 break;
             case OptFld.Type.Integer:
-                uint ui32 = Convert.ToUInt32(value);
                 // The offset is 2^31. Example: 5 becomes 2147483653.
-                ui32 += 2147483648;
+                uint ui32 = (uint)(Convert.ToInt32(value) + 2147483648L);
                 sortedVal = ui32.ToString();
                 sortedVal = sortedVal.PadLeft(60 - sortedVal.Length, '0');
                 break;

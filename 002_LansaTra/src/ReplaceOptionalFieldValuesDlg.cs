@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using LansaTra;
 using System.Linq;
 using System.Data.SqlClient;
-using DBToolsLib;
+using LansaTra.DBToolsLib;
 using System.Globalization;
 using System.Reflection;
 
@@ -682,13 +682,13 @@ namespace LansaTra
                 // 1000000000000011999. That is 19 digits, padded to a width of 41.
                 case OptFld.Type.Amount:
                 case OptFld.Type.Number:
-                    v64 = Convert.ToUInt64(value);
+                    decimal dec = decimal.Parse(value, CultureInfo.InvariantCulture);
                     if (optfld.type == OptFld.Type.Amount)
                     {
-                        v64 *= 1000UL;
+                        dec *= 1000;
                     }
 
-                    v64 += 999999999999999999UL;
+                    v64 = (ulong)((long)dec + 999999999999999999L);
 
                     sorted = v64.ToString();
                     sorted = sorted.PadLeft(60 - sorted.Length, '0');
@@ -711,11 +711,7 @@ namespace LansaTra
                     break;
 
                 case OptFld.Type.Integer:
-                    // Convert.ToUInt32 throws on a negative string, even though IsValidValue
-                    // accepts any int. Such a throw lands in the caller's catch, and the
-                    // transaction is rolled back.
-                    v32 = Convert.ToUInt32(value);
-                    v32 += 2147483648U;
+                    v32 = (uint)(Convert.ToInt32(value) + 2147483648L);
 
                     sorted = v32.ToString();
                     sorted = sorted.PadLeft(60 - sorted.Length, '0');

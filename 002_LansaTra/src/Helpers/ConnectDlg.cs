@@ -124,7 +124,7 @@ namespace LansaTra.Helpers
                 // and both checks are made.
                 if (RequireAccpacCompany)
                 {
-                    if (!Datadict.IsAccpacDatabase(databaseConnection) || Datadict.GetOrgType(databaseConnection) != OrgType.Accpac)
+                    if (!Datadict.IsAccpacDatabase(databaseConnection) || Datadict.GetOrgType(databaseConnection) != OrgType.COMPANY)
                     {
                         errMessage = cbDatabaseName.Text + " is not a Sage 300 company.";
                     }
@@ -290,7 +290,7 @@ namespace LansaTra.Helpers
                         }
 
                         if (Datadict.IsAccpacDatabase(connection)
-                            && !(RequireAccpacCompany && Datadict.GetOrgType(connection) != OrgType.Accpac))
+                            && !(RequireAccpacCompany && Datadict.GetOrgType(connection) != OrgType.COMPANY))
                         {
                             dbNames.Add(value);
                         }
@@ -405,6 +405,7 @@ namespace LansaTra.Helpers
                     // _RecentServers only after a successful connect.
                     cbServerName.Items.Insert(0, s);
                     cbServerName.SelectedIndex = 0;
+                    cbServerName.Text = s; // Mono leaves the index on the inserted item, so the line above may not set the text
                 }
             }
         }
