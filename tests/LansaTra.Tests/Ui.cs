@@ -10,7 +10,8 @@ namespace LansaTra.Tests
 {
     /// <summary>
     /// Runs the program's forms on one UI thread and answers the dialogs they open, as a user would:
-    /// each answer gets the next dialog that comes up, and returns the button it presses.
+    /// each answer gets the next dialog that comes up, and returns the button it presses (None when
+    /// it has closed the dialog itself, through one of its buttons).
     /// </summary>
     static class Ui
     {
@@ -38,17 +39,26 @@ namespace LansaTra.Tests
             {
                 var pending = new Queue<Func<Form, DialogResult>>(answers);
                 var handled = new HashSet<Form>();
-                var timer = new System.Windows.Forms.Timer { Interval = 50 };
-                timer.Tick += (s, e) =>
+                EventHandler tick = null;
+                tick = (s, e) =>
                 {
                     Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal && !handled.Contains(f));
                     if (top == null) return;
                     handled.Add(top);
                     seen.Add(TextOf(top));
                     if (pending.Count == 0) { error = error ?? new Exception("unanswered dialog: " + TextOf(top)); top.DialogResult = DialogResult.Cancel; return; }
-                    top.DialogResult = pending.Dequeue()(top);
+                    var answer = pending.Dequeue();
+                    // Mono's timer does not tick while its own handler runs: a dialog that the
+                    // answer opens is answered by a timer of its own.
+                    using (var nested = Start(tick))
+                    {
+                        DialogResult result;
+                        try { result = answer(top); }
+                        catch (Exception ex) { error = error ?? ex; result = DialogResult.Cancel; }
+                        if (result != DialogResult.None) top.DialogResult = result;
+                    }
                 };
-                timer.Start();
+                var timer = Start(tick);
                 try { body(); }
                 catch (Exception ex) { error = ex; }
                 timer.Dispose();
@@ -60,8 +70,31 @@ namespace LansaTra.Tests
             return seen;
         }
 
-        /// <summary>An answer that presses OK (or Yes) and leaves the dialog as it is.</summary>
-        public static DialogResult Ok(Form f) { return f.AcceptButton?.DialogResult ?? DialogResult.OK; }
+        static System.Windows.Forms.Timer Start(EventHandler tick)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += tick;
+            timer.Start();
+            return timer;
+        }
+
+        /// <summary>An answer that presses the dialog's default button (OK, or Yes).</summary>
+        public static DialogResult Ok(Form f)
+        {
+            if (f.AcceptButton == null) return DialogResult.OK;
+            f.AcceptButton.PerformClick();
+            return DialogResult.None;
+        }
+
+        /// <summary>An answer that presses the button with this text, such as "No".</summary>
+        public static Func<Form, DialogResult> Press(string text)
+        {
+            return f =>
+            {
+                f.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == text).PerformClick();
+                return DialogResult.None;
+            };
+        }
 
         public static DialogResult Cancel(Form f) { return DialogResult.Cancel; }
 
@@ -82,6 +115,12 @@ namespace LansaTra.Tests
         public static void Click(Form f, string buttonName)
         {
             Get<Button>(f, buttonName).PerformClick();
+        }
+
+        /// <summary>Raises a control's event the way the form's designer code wired it.</summary>
+        public static void Raise(Form f, string handler, EventArgs e = null)
+        {
+            f.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { f, e ?? EventArgs.Empty });
         }
     }
 }
