@@ -1,34 +1,15 @@
 using System;
 using System.Data.SqlClient;
 using System.Linq;
-using LansaTra.Stubs;
 using Xunit;
 
 namespace LansaTra.Tests
 {
-    // One fresh sample company for the class: these tests only read it.
-    public class SampleCompanyFixture : IDisposable
-    {
-        public readonly string Db = "SAMINC_" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        public readonly SqlConnection Conn;
-        public readonly Company Company;
-
-        public SampleCompanyFixture()
-        {
-            SampleCompany.Create(TestServer.ConnectionString("master"), Db, null, null);
-            Conn = new SqlConnection(TestServer.ConnectionString(Db));
-            Conn.Open();
-            Company = new Company(Conn, Db);
-        }
-
-        public void Dispose() { Conn.Dispose(); }
-    }
-
-    public class CompanyTests : IClassFixture<SampleCompanyFixture>
+    public class CompanyTests : IClassFixture<Sample>
     {
         readonly Company _company;
 
-        public CompanyTests(SampleCompanyFixture fixture) { _company = fixture.Company; }
+        public CompanyTests(Sample fixture) { _company = fixture.Company; }
 
         [Fact]
         public void ReadsActiveAppsCompanyAndDictionary()
