@@ -119,6 +119,7 @@ namespace LansaTra.Tests
                 for (int i = 0; i < 100 && list.Items.Count == 0; i++) { Application.DoEvents(); Thread.Sleep(50); }
                 browsed = list.Items.Cast<string>().ToArray();
                 list.SelectedItem = TestServer.Server;
+                if (list.SelectedIndex == -1) return DialogResult.Cancel;
                 Ui.Click(browse, "btnOK");
                 return DialogResult.None;
             });
