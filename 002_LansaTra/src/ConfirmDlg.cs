@@ -47,12 +47,12 @@ namespace LansaTra
 
     public class ConfirmChangeDlg : ConfirmDlg
     {
-        public ConfirmChangeDlg() : base("The optional field will be changed in Common Services and in every record of the company database that uses it.") { }
+        public ConfirmChangeDlg() : base("The new value will be set in the selected tables, or the new length in Common Services and in every table that uses the optional field.") { }
     }
 
     public class ConfirmDeleteDlg : ConfirmDlg
     {
-        public ConfirmDeleteDlg() : base("The selected optional fields will be deleted from every record of the selected tables.") { }
+        public ConfirmDeleteDlg() : base("The selected optional fields will be deleted from every table that holds them, and from Common Services if ticked.") { }
     }
 
     public class ConfirmRenameDlg : ConfirmDlg
