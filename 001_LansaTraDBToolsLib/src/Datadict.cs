@@ -474,10 +474,6 @@ namespace LansaTra.DBToolsLib
                     }
                 }
             }
-            catch
-            {
-                // mute exceptions
-            }
             finally
             {
                 if (dr != null) { dr.Close(); }
@@ -526,10 +522,6 @@ namespace LansaTra.DBToolsLib
                         tableList.Add(dcttbl);
                     }
                 }
-            }
-            catch
-            {
-                // mute exceptions
             }
             finally
             {
@@ -761,17 +753,10 @@ namespace LansaTra.DBToolsLib
             string sqlText = "select count(*) from INFORMATION_SCHEMA.TABLES where TABLE_TYPE='BASE TABLE' and TABLE_NAME = @TABLENAME";
             bool result = false;
 
-            try
-            {
-                SqlCommand cmd = new SqlCommand(sqlText, conn);
-                cmd.CommandTimeout = 0;
-                cmd.Parameters.AddWithValue("@TABLENAME", (object)tableName ?? DBNull.Value);
-                result = Convert.ToInt32(cmd.ExecuteScalar()) > 0;
-            }
-            catch
-            {
-                result = false;
-            }
+            SqlCommand cmd = new SqlCommand(sqlText, conn);
+            cmd.CommandTimeout = 0;
+            cmd.Parameters.AddWithValue("@TABLENAME", (object)tableName ?? DBNull.Value);
+            result = Convert.ToInt32(cmd.ExecuteScalar()) > 0;
 
             return result;
         }

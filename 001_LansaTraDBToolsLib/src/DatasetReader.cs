@@ -109,8 +109,8 @@ namespace LansaTra.DBToolsLib {
     }
 
     /// <summary>
-    /// The finalizer only calls Close, which releases the stream if the caller never closed the
-    /// reader. Dispose does nothing, so a using block alone does not close the file.
+    /// The finalizer only calls Close, which releases the stream if the caller never closed or
+    /// disposed the reader.
     /// </summary>
     ~DatasetReader() {
       Close();
@@ -681,7 +681,8 @@ namespace LansaTra.DBToolsLib {
     }
 
     // IDataRecord implementation
-    public void Dispose() {              
+    public void Dispose() {
+      Close();
     }
 
     public int GetInt32(int i) {
@@ -746,13 +747,14 @@ namespace LansaTra.DBToolsLib {
       throw new NotSupportedException();
     }
     /// <summary>
-    /// Fills values.Length slots. An array longer than FieldCount runs past the field array.
+    /// Fills at most FieldCount slots and returns how many were filled.
     /// </summary>
     public int GetValues(object[] values) {
-      for (int i = 0; i < values.Length; i++) {
+      int count = Math.Min(values.Length, FieldCount);
+      for (int i = 0; i < count; i++) {
         values[i] = GetValue(i);
       }
-      return values.Length;
+      return count;
     }
     public string GetName(int i) {
       return _dcttbl.fields[i].fieldName;

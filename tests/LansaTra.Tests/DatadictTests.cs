@@ -92,6 +92,7 @@ namespace LansaTra.Tests
             using (var conn = TestServer.NewDatabase())
             {
                 Assert.False(Datadict.IsAccpacDatabase(conn));
+                Assert.ThrowsAny<SqlException>(() => Datadict.GetTableDefinitions(conn)); // no DATADICT: an error, not an empty list
                 Assert.Equal("Not an Accpac database", Assert.Throws<Exception>(() => Datadict.GetOrgType(conn)).Message);
 
                 Datadict.CreateDATADICT(conn);

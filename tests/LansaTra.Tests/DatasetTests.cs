@@ -166,7 +166,8 @@ namespace LansaTra.Tests
             Assert.Equal(0, rdr.GetValue(3));   // no audit defaulting in CSV
             Assert.Equal("", rdr.GetValue(4));
             Assert.Equal("Line 3: Too few fields on line", Assert.Throws<Exception>(() => rdr.Read()).Message);
-            rdr.Close();
+            rdr.Dispose(); // as a using block ends: the file is closed
+            Assert.True(rdr.IsClosed);
 
             File.WriteAllText(ds.getTableDataFile("ITEM"), "header\n\"X\"Y,1,1,1,U,O,1\n");
             Assert.Equal("Line 2: Invalid character after end quote", ReadError(ds).Message);
