@@ -117,9 +117,10 @@ namespace LansaTra {
 
             if (_optfld.validate) {
                 cbValue.DropDownStyle = ComboBoxStyle.DropDownList;
-                // Assumes the list has at least one item when validation is on. With no value list
-                // and no blank entry, setting SelectedIndex to 0 throws.
-                cbValue.SelectedIndex = 0;
+                // A field with no value list and no blank entry leaves the list empty.
+                if (cbValue.Items.Count > 0) {
+                    cbValue.SelectedIndex = 0;
+                }
             } else {
                 cbValue.DropDownStyle = ComboBoxStyle.DropDown;
             }
@@ -526,7 +527,7 @@ namespace LansaTra {
                 }
                 UInt64 ui64 = (UInt64)((Int64)dec + 999999999999999999);
                 sortedVal = ui64.ToString();
-                sortedVal = sortedVal.PadLeft(60 - sortedVal.Length, '0');
+                sortedVal = sortedVal.PadLeft(60, '0');
                 break;
             case OptFld.Type.Date:
             case OptFld.Type.Time:
@@ -538,19 +539,19 @@ namespace LansaTra {
                 // 123456 becomes 12345600, then 1012345599.
                 ui64 += 999999999;
                 sortedVal = ui64.ToString();
-                sortedVal = sortedVal.PadLeft(60 - sortedVal.Length, '0');
+                sortedVal = sortedVal.PadLeft(60, '0');
                 break;
             case OptFld.Type.Integer:
                 // The offset is 2^31. Example: 5 becomes 2147483653.
                 uint ui32 = (uint)(Convert.ToInt32(value) + 2147483648L);
                 sortedVal = ui32.ToString();
-                sortedVal = sortedVal.PadLeft(60 - sortedVal.Length, '0');
+                sortedVal = sortedVal.PadLeft(60, '0');
                 break;
             case OptFld.Type.Text:
                 sortedVal = value;
                 break;
             case OptFld.Type.YesNo:
-                sortedVal = value.PadLeft(60 - value.Length, '0');
+                sortedVal = value.PadLeft(60, '0');
                 break;
             default:
                 throw new Exception("Unknown optional field type");

@@ -153,7 +153,10 @@ namespace LansaTra
             if (_optfld.validate)
             {
                 cbValue.DropDownStyle = ComboBoxStyle.DropDownList;
-                cbValue.SelectedIndex = 0;
+                if (cbValue.Items.Count > 0)
+                {
+                    cbValue.SelectedIndex = 0;
+                }
             }
             else
             {
@@ -196,7 +199,10 @@ namespace LansaTra
             if (_optfld.validate)
             {
                 cbNewValue.DropDownStyle = ComboBoxStyle.DropDownList;
-                cbNewValue.SelectedIndex = 0;
+                if (cbNewValue.Items.Count > 0)
+                {
+                    cbNewValue.SelectedIndex = 0;
+                }
             }
             else
             {
@@ -666,9 +672,8 @@ namespace LansaTra
 
         /// <summary>
         /// Builds the SORTEDVAL text for the new value. Numeric kinds are offset so the result is
-        /// never negative, then padded with zeros. Because PadLeft gets 60 minus the length, the
-        /// final width is 60 minus twice the digit count. For example, Integer "5" becomes 5 +
-        /// 2147483648 = 2147483653, which is 10 digits, padded to 50 characters.
+        /// never negative, then padded with zeros to 60 characters. For example, Integer "5"
+        /// becomes 5 + 2147483648 = 2147483653, padded to 60 characters.
         /// </summary>
         private string GetSortedValue(OptFld optfld, string value)
         {
@@ -679,7 +684,7 @@ namespace LansaTra
             switch (optfld.type)
             {
                 // Amount "12" becomes 12 * 1000 = 12000, plus 999999999999999999, which gives
-                // 1000000000000011999. That is 19 digits, padded to a width of 41.
+                // 1000000000000011999. That is 19 digits, padded to a width of 60.
                 case OptFld.Type.Amount:
                 case OptFld.Type.Number:
                     decimal dec = decimal.Parse(value, CultureInfo.InvariantCulture);
@@ -691,11 +696,11 @@ namespace LansaTra
                     v64 = (ulong)((long)dec + 999999999999999999L);
 
                     sorted = v64.ToString();
-                    sorted = sorted.PadLeft(60 - sorted.Length, '0');
+                    sorted = sorted.PadLeft(60, '0');
                     break;
 
                 // Time "123045" becomes 123045 * 100 = 12304500, plus 999999999, which gives
-                // 1012304499. That is 10 digits, padded to 50. Date values skip the multiply.
+                // 1012304499. That is 10 digits, padded to 60. Date values skip the multiply.
                 case OptFld.Type.Date:
                 case OptFld.Type.Time:
                     v64 = Convert.ToUInt64(value);
@@ -707,14 +712,14 @@ namespace LansaTra
                     v64 += 999999999UL;
 
                     sorted = v64.ToString();
-                    sorted = sorted.PadLeft(60 - sorted.Length, '0');
+                    sorted = sorted.PadLeft(60, '0');
                     break;
 
                 case OptFld.Type.Integer:
                     v32 = (uint)(Convert.ToInt32(value) + 2147483648L);
 
                     sorted = v32.ToString();
-                    sorted = sorted.PadLeft(60 - sorted.Length, '0');
+                    sorted = sorted.PadLeft(60, '0');
                     break;
 
                 // Text is stored as entered, with no offset or padding.
@@ -723,7 +728,7 @@ namespace LansaTra
                     break;
 
                 case OptFld.Type.YesNo:
-                    sorted = value.PadLeft(60 - value.Length, '0');
+                    sorted = value.PadLeft(60, '0');
                     break;
 
                 default:

@@ -70,8 +70,8 @@ namespace LansaTra.Tests
                     Rows(s, "select CTUNIQ, PLINENUM, CLINENUM, CONTRACT, PROJECT, CATEGORY from PMCATGTO where OPTFIELD='REGION'"));
                 Assert.Equal("1|1; 2|1 / 1|1|1; 1|2|1; 2|1|1 / 1|1|1|2; 1|1|2|1; 2|1|1|1", Rows(s, "select CTUNIQ, [VALUES] from PMCONTS") + " / " +
                     Rows(s, "select CTUNIQ, PLINENUM, [VALUES] from PMPROJS") + " / " + Rows(s, "select CTUNIQ, PLINENUM, CLINENUM, [VALUES] from PMCATGT"));
-                // SORTEDVAL: text as it is; an amount times 1000 plus the offset, zero-padded
-                Assert.Equal("D-1|WEST|WEST; D-2|NORTHWEST|NORTHWEST; D-1|-12.5|" + new string('0', 24) + "999999999999987499; D-2|-12.5|" + new string('0', 24) + "999999999999987499",
+                // SORTEDVAL: text as it is; an amount times 1000 plus the offset, zero-padded to 60
+                Assert.Equal("D-1|WEST|WEST; D-2|NORTHWEST|NORTHWEST; D-1|-12.5|" + new string('0', 42) + "999999999999987499; D-2|-12.5|" + new string('0', 42) + "999999999999987499",
                     Rows(s, "select DOCID, VALUE, SORTEDVAL from XQDOCO"));
                 Assert.Equal("D-1|2; D-2|2", Rows(s, "select DOCID, [VALUES] from XQDOC"));
             }
@@ -92,7 +92,9 @@ namespace LansaTra.Tests
                     ("STARTTIME", "24:00:00", "Invalid Time value. Enter a value in the format hh:mm:ss."),
                     ("APPROVED", "2", "Invalid Yes/No (YesNo) value."),
                     ("NOTES", new string('n', 31), "The value can be at most 30 characters."),
+                    ("LEVEL", "", "You have not selected any tables to add values to."), // validates, with no values to pick
                 };
+                s.AddValidatingFieldWithoutValues();
                 var dlg = new AddOptionalFieldValuesDlg(s.Conn, s.Company);
                 Func<Form, DialogResult> enter = d =>
                 {

@@ -21,6 +21,12 @@ namespace LansaTra.Tests
             Company = new Company(Conn, Db);
         }
 
+        /// <summary>Adds LEVEL, a copy of PRIORITY that validates and has no values to pick from.</summary>
+        public void AddValidatingFieldWithoutValues()
+        {
+            Scalar("insert into [CSOPTFH] select 'LEVEL', [AUDTDATE], [AUDTTIME], [AUDTUSER], [AUDTORG], 'Level', [TYPE], [LENGTH], [DECIMALS], [ALLOWNULL], 1, [VALUES] from [CSOPTFH] where [OPTFIELD]='PRIORITY'");
+        }
+
         /// <summary>The first column of the first row of a query, read on a connection of its own.</summary>
         public object Scalar(string sql)
         {
