@@ -245,13 +245,14 @@ namespace LansaTra {
         }
 
         private int ExecuteCommand(SqlTransaction sqlTran, string command, params SqlParameter[] parameters) {
-            SqlCommand cmd = sqlTran.Connection.CreateCommand();
-            cmd.CommandText = command;
-            cmd.Transaction = sqlTran;
-            cmd.Parameters.AddRange(parameters);
-            System.Console.WriteLine(cmd.CommandText);
-            int result = cmd.ExecuteNonQuery();
-            return result;
+            using (SqlCommand cmd = sqlTran.Connection.CreateCommand()) {
+                cmd.CommandText = command;
+                cmd.Transaction = sqlTran;
+                cmd.Parameters.AddRange(parameters);
+                System.Console.WriteLine(cmd.CommandText);
+                int result = cmd.ExecuteNonQuery();
+                return result;
+            }
         }
 
         private void btnProcess_Click(object sender, EventArgs e) {

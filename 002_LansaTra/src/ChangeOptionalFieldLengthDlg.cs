@@ -168,9 +168,11 @@ namespace LansaTra
             }
 
 
-            ConfirmChangeDlg confirm = new ConfirmChangeDlg();
-            if (confirm.ShowDialog() != DialogResult.OK)
-                return;
+            using (ConfirmChangeDlg confirm = new ConfirmChangeDlg())
+            {
+                if (confirm.ShowDialog() != DialogResult.OK)
+                    return;
+            }
 
             _numRecordsChanged = 0;
             MeterOpen();
@@ -194,6 +196,10 @@ namespace LansaTra
 
                     MessageBox.Show(msg, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
+            }
+            else
+            {
+                MeterClose();
             }
         }
 
@@ -345,17 +351,19 @@ namespace LansaTra
 
         private int ExecuteCommand(SqlTransaction sqlTran, string command, params SqlParameter[] parameters)
         {
-            SqlCommand sqlCmd = sqlTran.Connection.CreateCommand();
-            sqlCmd.CommandText = command;
-            // Zero means no time limit, since updating a large table may take a long time.
-            sqlCmd.CommandTimeout = 0;
-            // SqlClient requires a command on a connection with a pending transaction to be
-            // enlisted in it, otherwise ExecuteNonQuery throws.
-            sqlCmd.Transaction = sqlTran;
-            if (parameters != null)
-                sqlCmd.Parameters.AddRange(parameters);
-            Console.WriteLine(sqlCmd.CommandText);
-            return sqlCmd.ExecuteNonQuery();
+            using (SqlCommand sqlCmd = sqlTran.Connection.CreateCommand())
+            {
+                sqlCmd.CommandText = command;
+                // Zero means no time limit, since updating a large table may take a long time.
+                sqlCmd.CommandTimeout = 0;
+                // SqlClient requires a command on a connection with a pending transaction to be
+                // enlisted in it, otherwise ExecuteNonQuery throws.
+                sqlCmd.Transaction = sqlTran;
+                if (parameters != null)
+                    sqlCmd.Parameters.AddRange(parameters);
+                Console.WriteLine(sqlCmd.CommandText);
+                return sqlCmd.ExecuteNonQuery();
+            }
         }
     }
 }

@@ -139,10 +139,12 @@ namespace LansaTra
 			}
 
 			// Confirm delete
-			ConfirmDeleteDlg dlg = new ConfirmDeleteDlg();
-			if (dlg.ShowDialog() != DialogResult.OK)
+			using (ConfirmDeleteDlg dlg = new ConfirmDeleteDlg())
 			{
-				return;
+				if (dlg.ShowDialog() != DialogResult.OK)
+				{
+					return;
+				}
 			}
 
 			int numRecsDeleted = 0;

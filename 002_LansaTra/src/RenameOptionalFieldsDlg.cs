@@ -165,10 +165,12 @@ namespace LansaTra
                 return;
             }
 
-            ConfirmRenameDlg dlg = new ConfirmRenameDlg();
-            if (dlg.ShowDialog() != DialogResult.OK)
+            using (ConfirmRenameDlg dlg = new ConfirmRenameDlg())
             {
-                return;
+                if (dlg.ShowDialog() != DialogResult.OK)
+                {
+                    return;
+                }
             }
 
             _numRecordsRenamed = 0;
@@ -190,6 +192,10 @@ namespace LansaTra
                 {
                     MessageBox.Show($"{Text} canceled.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
+            }
+            else
+            {
+                MeterClose();
             }
         }
 

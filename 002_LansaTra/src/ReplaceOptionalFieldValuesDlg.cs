@@ -420,15 +420,17 @@ namespace LansaTra
         /// </summary>
         private int ExecuteCommand(SqlTransaction sqlTran, string command, params SqlParameter[] parameters)
         {
-            SqlCommand sqlCommand = sqlTran.Connection.CreateCommand();
+            using (SqlCommand sqlCommand = sqlTran.Connection.CreateCommand())
+            {
 
-            sqlCommand.CommandText = command;
-            sqlCommand.Transaction = sqlTran;
-            sqlCommand.Parameters.AddRange(parameters);
+                sqlCommand.CommandText = command;
+                sqlCommand.Transaction = sqlTran;
+                sqlCommand.Parameters.AddRange(parameters);
 
-            Console.WriteLine(sqlCommand.CommandText);
+                Console.WriteLine(sqlCommand.CommandText);
 
-            return sqlCommand.ExecuteNonQuery();
+                return sqlCommand.ExecuteNonQuery();
+            }
         }
 
         /// <summary>

@@ -209,6 +209,7 @@ namespace LansaTra
                     // Clearing the reference after commit keeps the finally block from rolling
                     // back a committed transaction.
                     sqlTran.Commit();
+                    sqlTran.Dispose();
                     sqlTran = null;
                 }
                 else
@@ -230,7 +231,11 @@ namespace LansaTra
             {
                 // Still set only when an exception interrupted the module. This undoes that
                 // module's partial updates after the error message is dismissed.
-                if (sqlTran != null) sqlTran.Rollback();
+                if (sqlTran != null)
+                {
+                    sqlTran.Rollback();
+                    sqlTran.Dispose();
+                }
             }
         }
 
@@ -277,16 +282,18 @@ namespace LansaTra
 
         private void ExecuteCommand(SqlTransaction sqlTran, string command)
         {
-            SqlCommand sqlComm = sqlTran.Connection.CreateCommand();
-            sqlComm.CommandText = command;
-            sqlComm.CommandTimeout = 0; //wait forever
-            // SqlClient refuses a command on a connection with a pending local transaction unless
-            // the command is enlisted in it.
-            sqlComm.Transaction = sqlTran;
+            using (SqlCommand sqlComm = sqlTran.Connection.CreateCommand())
+            {
+                sqlComm.CommandText = command;
+                sqlComm.CommandTimeout = 0; //wait forever
+                // SqlClient refuses a command on a connection with a pending local transaction unless
+                // the command is enlisted in it.
+                sqlComm.Transaction = sqlTran;
 
-            Console.WriteLine(sqlComm.CommandText);
+                Console.WriteLine(sqlComm.CommandText);
 
-            sqlComm.ExecuteNonQuery();
+                sqlComm.ExecuteNonQuery();
+            }
         }
 
         /// <summary>
@@ -313,13 +320,16 @@ namespace LansaTra
                 return;
             }
 
-            ConfirmUpdateDlg dlgConfirmUpdate = new ConfirmUpdateDlg();
-            if (dlgConfirmUpdate.ShowDialog() != DialogResult.OK)
+            using (ConfirmUpdateDlg dlgConfirmUpdate = new ConfirmUpdateDlg())
             {
-                return;
+                if (dlgConfirmUpdate.ShowDialog() != DialogResult.OK)
+                {
+                    return;
+                }
             }
 
             MeterOpen();
+            bool bFailed = false;
             foreach (DataGridViewRow row in dgvOptFlds.Rows)
             {
                 // Cancel is checked between modules. Modules already committed are not undone.
@@ -327,14 +337,16 @@ namespace LansaTra
 
                 if ((bool)row.Cells["selected"].Value)
                 {
-                    if (!UpdateOptionalFieldCount((string)row.Cells["name"].Value)) break;
+                    bFailed = !UpdateOptionalFieldCount((string)row.Cells["name"].Value);
+                    if (bFailed) break;
                 }
             }
 
-            // MeterClose returns true when the user cancelled.
+            // MeterClose returns true when the user cancelled. A failure has shown its error.
             if (!MeterClose())
             {
-                MessageBox.Show("Optional field counts have been updated for the selected Applications.", "Information", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                if (!bFailed)
+                    MessageBox.Show("Optional field counts have been updated for the selected Applications.", "Information", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             else
             {

@@ -373,14 +373,17 @@ namespace LansaTra.Helpers
             // get servers
             if (cbServerName.SelectedIndex == (cbServerName.Items.Count - 1))
             {
-                BrowseForServers dlg = new BrowseForServers();
-                if (dlg.ShowDialog(this) == DialogResult.Cancel)
+                string s;
+                using (BrowseForServers dlg = new BrowseForServers())
                 {
-                    cbServerName.Text = prev;
-                    return;
-                }
+                    if (dlg.ShowDialog(this) == DialogResult.Cancel)
+                    {
+                        cbServerName.Text = prev;
+                        return;
+                    }
 
-                string s = dlg.ServerName;
+                    s = dlg.ServerName;
+                }
 
                 // see if the server name is already in the list
                 int ind = -1;
