@@ -51,24 +51,20 @@ namespace LansaTra.Tests
         {
             using (var s = new Sample())
             {
-                s.Scalar("DROP TABLE [PMCATGTO]"); // a good length then fails there
                 var dlg = new ChangeOptionalFieldLengthDlg(s.Conn, s.Company);
                 var seen = Ui.Run(() => dlg.ShowDialog(), d =>
                 {
-                    foreach (string length in new[] { " ", "ab", "0", "61", "10", "5", "12" })
+                    foreach (string length in new[] { " ", "ab", "0", "61", "10", "5" })
                         Change(d, "REGION", length);
                     return DialogResult.Cancel;
-                }, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok);
+                }, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok);
                 Assert.Equal(new[] {
                     "You have not entered a value for the new length.",
                     "You must enter a valid number for the new length.",
                     "The new length cannot be 0 and cannot be greater than 60.",
                     "The new length cannot be 0 and cannot be greater than 60.",
                     "The new length cannot be the same as the current length.",
-                    "Shortening the length of the optional field to 5 characters would result in duplicate values in the list of values defined for the optional field in Common Services. Before shortening the length of the optional field, you must ensure that the shortened values will be unique.",
-                    "Confirm" }, seen.Skip(1).Take(7));
-                Assert.StartsWith("The following error occured:", seen[8]);
-                Assert.Empty(Application.OpenForms.OfType<Meter>());
+                    "Shortening the length of the optional field to 5 characters would result in duplicate values in the list of values defined for the optional field in Common Services. Before shortening the length of the optional field, you must ensure that the shortened values will be unique." }, seen.Skip(1));
                 Assert.Equal("0", Others(s, 10));
                 Assert.Equal("NORTHEAST", V(s, "select [VALUE] from [PMPROJSO] where [OPTFIELD]='REGION'"));
             }

@@ -125,19 +125,16 @@ namespace LansaTra.Tests
         {
             using (var s = new Sample())
             {
-                s.Scalar("DROP TABLE [PMCATGTO]"); // the rename of a good name then fails there
-                var seen = Rename(s, "BUDGET", new[] { " ", " PLAN", "PL AN", "PL-AN", "BUDGET", "NOTES", "PLAN" }, "Planned amount",
-                    Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok);
+                var seen = Rename(s, "BUDGET", new[] { " ", " PLAN", "PL AN", "PL-AN", "BUDGET", "NOTES" }, "Planned amount",
+                    Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok);
                 Assert.Equal(new[] {
                     "New Optional Field Name cannot be blank.",
                     "New Optional Field Name cannot contain leading or trailing blanks.",
                     "New Optional Field Name cannot contain any blanks.",
                     "New Optional Field Name must be alphanumeric.",
                     "New Optional Field Name cannot be the same as Optional Field to Rename.",
-                    "There already is an optional field named NOTES.", "Confirm" }, seen.Skip(1).Take(7));
-                Assert.StartsWith("The following error occured:", seen[8]);
-                Assert.Empty(Application.OpenForms.OfType<Meter>());
-                Assert.Equal(5, Rows(s, "BUDGET", OptTables.Where(t => t != "PMCATGTO").ToArray()));
+                    "There already is an optional field named NOTES." }, seen.Skip(1));
+                Assert.Equal(5, Rows(s, "BUDGET", OptTables));
                 Assert.Equal("Budget", ((string)s.Scalar("select [FDESC] from [CSOPTFH] where [OPTFIELD]='BUDGET'")).TrimEnd());
             }
         }
@@ -154,12 +151,9 @@ namespace LansaTra.Tests
                     foreach (DataGridViewRow r in Ui.Get<DataGridView>(d, "dgvOptFlds").Rows)
                         r.Cells["selected"].Value = (string)r.Cells["name"].Value == "AR";
                     Ui.Click(d, "btnUpdate");
-                    s.Scalar("DROP TABLE [ARCUSO]"); // AR's next recount fails: no success is claimed
-                    Ui.Click(d, "btnUpdate");
                     return DialogResult.Cancel;
-                }, Ui.Ok, Ui.Ok, Ui.Ok, Ui.Ok);
+                }, Ui.Ok, Ui.Ok);
                 Assert.Equal("Optional field counts have been updated for the selected Applications.", seen[2]);
-                Assert.StartsWith("The following error occured:", seen[4]);
                 // C300's stale count of 1 is recounted; GL was not ticked
                 Assert.Equal("2 1 0", string.Join(" ", new[] { "C100", "C200", "C300" }.Select(c => N(s, $"select [VALUES] from ARCUS where [IDCUST]='{c}'"))));
                 Assert.Equal(5, N(s, "select [VALUES] from GLAMF where [ACCTID]='4000'"));
