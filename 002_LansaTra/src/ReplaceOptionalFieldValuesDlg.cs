@@ -422,7 +422,6 @@ namespace LansaTra
         {
             using (SqlCommand sqlCommand = sqlTran.Connection.CreateCommand())
             {
-
                 sqlCommand.CommandText = command;
                 sqlCommand.Transaction = sqlTran;
                 sqlCommand.Parameters.AddRange(parameters);
