@@ -387,12 +387,12 @@ namespace LansaTra.DBToolsLib {
             throw new ApplicationException("bad compression sequence");
           inbufOffset++;
           byte ch = inbuf[inbufOffset++];
-          byte occurances = inbuf[inbufOffset++];
+          byte occurrences = inbuf[inbufOffset++];
           // A run may not overshoot the field length, which keeps writes inside the field and
           // inside outbuf.
-          if (outlen + occurances > dctfld.length)
+          if (outlen + occurrences > dctfld.length)
             throw new ApplicationException("bad compression sequence");
-          for (int i = 0; i < occurances; i++) {
+          for (int i = 0; i < occurrences; i++) {
             outbuf[outlen++] = ch;
           }
         }
@@ -520,15 +520,15 @@ namespace LansaTra.DBToolsLib {
 
     /// <summary>
     /// Reads one field and leaves the reader after its terminating comma or line break. It sets
-    /// _eol at a line end or at end of input. In quoted fields, a doubled quote stands for one
+    /// eol at a line end or at end of input. In quoted fields, a doubled quote stands for one
     /// quote, and commas or line breaks inside the quotes are kept. After a closing quote, only a
     /// comma, a line break or end of input may follow.
     /// </summary>
-    private string ReadCsvField(ref bool _eol) {
+    private string ReadCsvField(ref bool eol) {
       int posn = 0;
       int val = _reader.Peek();
       if (val == -1) {
-        _eol = true;
+        eol = true;
         return String.Empty;
       }
       char ch = (char)val;
@@ -537,14 +537,14 @@ namespace LansaTra.DBToolsLib {
         for (;;) {
           val = _reader.Read();
           if (val == -1) {
-            _eol = true;
+            eol = true;
             return new string(_fieldBuffer, 0, posn);
           }
           ch = (char)val;
           if (ch == CH_QUOTE) {
             val = _reader.Read();
             if (val == -1) {
-              _eol = true;
+              eol = true;
               return new string(_fieldBuffer, 0, posn);
             }
             ch = (char)val;
@@ -553,7 +553,7 @@ namespace LansaTra.DBToolsLib {
             } else if (ch == CH_COMMA) {
               return new string(_fieldBuffer, 0, posn);
             } else if (ch == CH_CR || ch == CH_LF) {
-              _eol = true;
+              eol = true;
               // A CR followed by LF is consumed as one line end, so the next row does not start
               // with an empty field.
               if (ch == CH_CR && _reader.Peek() == (int)CH_LF) {
@@ -571,14 +571,14 @@ namespace LansaTra.DBToolsLib {
         for (;;) {
           val = _reader.Read();
           if (val == -1) {
-            _eol = true;
+            eol = true;
             return new string(_fieldBuffer, 0, posn);
           }
           ch = (char)val;
           if (ch == CH_COMMA)
             return new string(_fieldBuffer, 0, posn);
           if (ch == CH_CR || ch == CH_LF) {
-            _eol = true;
+            eol = true;
             if (ch == CH_CR && _reader.Peek() == (int)CH_LF) {
               _reader.Read(); // ch == CH_LF, consume it
             }

@@ -19,7 +19,7 @@ namespace LansaTra {
         class DgvTablesRow {
             public bool Selected { get; set; }
             public string moduleId;
-            public TableElement t;
+            public TableElement table;
             public string TableDescription { get; set; }
             public string LocationDescription { get; set; }
             public int recsAdded;
@@ -55,8 +55,8 @@ namespace LansaTra {
 
             GetAllOptFldsSetup();
 
-            foreach (OptFld fsfld in allOptFields.Values) {
-                cbOptFld.Items.Add(fsfld);
+            foreach (OptFld optFld in allOptFields.Values) {
+                cbOptFld.Items.Add(optFld);
             }
             if (allOptFields.Count > 0) {
                 cbOptFld.SelectedIndex = 0;
@@ -64,8 +64,8 @@ namespace LansaTra {
         }
 
         private void cbOptFld_Format(object sender, ListControlConvertEventArgs e) {
-            OptFld fsfld = (OptFld)e.ListItem;
-            e.Value = fsfld.name + " - " + fsfld.description;
+            OptFld optFld = (OptFld)e.ListItem;
+            e.Value = optFld.name + " - " + optFld.description;
         }
 
         private void cbOptFld_SelectedIndexChanged(object sender, EventArgs e) {
@@ -181,7 +181,7 @@ namespace LansaTra {
                                 if (!String.IsNullOrWhiteSpace(tElem.Description)) { 
                                     row.TableDescription += " - " + tElem.Description;
                                 }
-                                row.t = tElem;
+                                row.table = tElem;
                                 _dgvTablesDataSource.Add(row);
                             }
                         }
@@ -375,9 +375,9 @@ namespace LansaTra {
         }
 
         private void AddOptionalFieldValuesToTable(SqlTransaction sqlTran, OptFld optfld, DgvTablesRow item, string value, string sortedValue) {
-            DCTTABLE dictHdr = _company.TableDictionary(item.t.Parent);
-            DCTTABLE dict = _company.TableDictionary(item.t.Name);
-            MeterSetMessage(string.Format("Adding optional field to table {0}...", item.t.Name));
+            DCTTABLE dictHdr = _company.TableDictionary(item.table.Parent);
+            DCTTABLE dict = _company.TableDictionary(item.table.Name);
+            MeterSetMessage(string.Format("Adding optional field to table {0}...", item.table.Name));
             string keyFields = "", whereClause = "";
             // Builds two strings from the parent's first key: the key column list, prefixed with
             // "h.", and the join condition. Each segment number is used to index both the parent
@@ -400,7 +400,7 @@ namespace LansaTra {
             // parent's first key. The left outer join keeps all parent rows, and "d.[OPTFIELD] is
             // NULL" keeps only those where no match exists. The result goes into a session temp
             // table that the later statements read.
-            string findMissing = $"select {dtKeyFields} into [#tMISSING] from (select {keyFields}, d.[OPTFIELD] from [{item.t.Parent}] h left outer join [{item.t.Name}] d on {whereClause} and d.[OPTFIELD]='{optfld.name}' where d.[OPTFIELD] is NULL) dt";
+            string findMissing = $"select {dtKeyFields} into [#tMISSING] from (select {keyFields}, d.[OPTFIELD] from [{item.table.Parent}] h left outer join [{item.table.Name}] d on {whereClause} and d.[OPTFIELD]='{optfld.name}' where d.[OPTFIELD] is NULL) dt";
             string dropMissing = GetDropTempTableStatement("#tMISSING");
             // Drops any #tMISSING left from an earlier table in this same transaction. Without
             // this, "select into" would fail because the table already exists.
@@ -430,26 +430,26 @@ namespace LansaTra {
 
             // Tables whose names start with "XQ" take the sorted value as an extra final column,
             // so they get @sortedValue in place of the trailing values used by the other tables.
-            if (item.t.Name.StartsWith("XQ")) {
-                insert = $"insert into [{item.t.Name}] select " +
+            if (item.table.Name.StartsWith("XQ")) {
+                insert = $"insert into [{item.table.Name}] select " +
                     $"{keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
                     $"@value, {(int)optfld.type}, {optfld.length}, {optfld.decimals}, {allowNull}, {valid}, 1, " +
                     $"@sortedValue from [#tMISSING]";
             } else {
-                switch (item.t.Name) {
+                switch (item.table.Name) {
                     // These detail tables also store the contract, project or category of their
                     // header. Each value is looked up per missing row through a correlated
                     // subquery on the header's unique key columns.
                     case "PMPROJSO":
                         string conExp = $"(select [PMPROJS].[CONTRACT] from [PMPROJS] where [PMPROJS].[CTUNIQ]=[#tMISSING].[CTUNIQ] and [PMPROJS].[PLINENUM]=[#tMISSING].[PLINENUM])";
                         string proExp = $"(select [PMPROJS].[PROJECT] from [PMPROJS] where [PMPROJS].[CTUNIQ]=[#tMISSING].[CTUNIQ] and [PMPROJS].[PLINENUM]=[#tMISSING].[PLINENUM])";
-                        insert = $"insert into [{item.t.Name}] select {keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
+                        insert = $"insert into [{item.table.Name}] select {keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
                             $"@value, {(int)optfld.type}, {optfld.length}, {optfld.decimals}, {allowNull}, {valid}, {conExp}, {proExp}, 1 from [#tMISSING]";
                         break;
 
                     case "PMCONO":
                         conExp = $"(select [PMCONTS].[CONTRACT] from [PMCONTS] where [PMCONTS].[CTUNIQ]=[#tMISSING].[CTUNIQ])";
-                        insert = $"insert into [{item.t.Name}] select {keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
+                        insert = $"insert into [{item.table.Name}] select {keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
                             $"@value, {(int)optfld.type}, {optfld.length}, {optfld.decimals}, {allowNull}, {valid}, {conExp}, 1 from [#tMISSING]";
                         break;
 
@@ -457,7 +457,7 @@ namespace LansaTra {
                         conExp = $"(select [PMCATGT].[CONTRACT] from [PMCATGT] where [PMCATGT].[CTUNIQ]=[#tMISSING].[CTUNIQ] and [PMCATGT].[PLINENUM]=[#tMISSING].[PLINENUM] and [PMCATGT].[CLINENUM]=[#tMISSING].[CLINENUM])";
                         proExp = $"(select [PMCATGT].[PROJECT] from [PMCATGT] where [PMCATGT].[CTUNIQ]=[#tMISSING].[CTUNIQ] and [PMCATGT].[PLINENUM]=[#tMISSING].[PLINENUM] and [PMCATGT].[CLINENUM]=[#tMISSING].[CLINENUM])";
                         string catExp = $"(select [PMCATGT].[CATEGORY] from [PMCATGT] where [PMCATGT].[CTUNIQ]=[#tMISSING].[CTUNIQ] and [PMCATGT].[PLINENUM]=[#tMISSING].[PLINENUM] and [PMCATGT].[CLINENUM]=[#tMISSING].[CLINENUM])";
-                        insert = $"insert into [{item.t.Name}] select {keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
+                        insert = $"insert into [{item.table.Name}] select {keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
                             $"@value, {(int)optfld.type}, {optfld.length}, {optfld.decimals}, {allowNull}, {valid}, {conExp}, {proExp}, {catExp}, 1 from [#tMISSING]";
                         break;
 
@@ -465,8 +465,8 @@ namespace LansaTra {
                         // This row carries the auto-insert and required flags from the setup entry
                         // whose location matches this table's location. It assumes such an entry
                         // exists, because gl is dereferenced below.
-                        OptFldSetup gl = _allOptFldsSetup[item.moduleId].FirstOrDefault(of => of.location.ToString() == item.t.Location && of.name == optfld.name);
-                        insert = $"insert into [{item.t.Name}] select {keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
+                        OptFldSetup gl = _allOptFldsSetup[item.moduleId].FirstOrDefault(of => of.location.ToString() == item.table.Location && of.name == optfld.name);
+                        insert = $"insert into [{item.table.Name}] select {keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
                             $"@value, {(int)optfld.type}, {optfld.length}, {optfld.decimals}, {allowNull}, {valid}, " +
                             $"{(gl.autoInsert ? 1 : 0)}, {(gl.required ? 1 : 0)}, 1 from [#tMISSING]";
                         break;
@@ -476,12 +476,12 @@ namespace LansaTra {
                         // kept. If GLAMFTO is also selected, the row order of the grid decides
                         // whether values it added in this transaction are visible here.
                         ExecuteCommand(sqlTran, $"delete from #tMISSING where not exists (select [ACCTID] from [GLAMFTO] where [ACCTID]=#tMISSING.[ACCTID] and [OPTFIELD]='{optfld.name}')");
-                        insert = $"insert into [{item.t.Name}] select {keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
+                        insert = $"insert into [{item.table.Name}] select {keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
                             $"@value, {(int)optfld.type}, {optfld.length}, {optfld.decimals}, {allowNull}, {valid} from [#tMISSING]";
                         break;
 
                     default:
-                        insert = $"insert into [{item.t.Name}] select {keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
+                        insert = $"insert into [{item.table.Name}] select {keyFieldsWithoutH}, '{optfld.name}', {ymd}, {hms}, '{opUserId}', '{orgID}', " +
                             $"@value, {(int)optfld.type}, {optfld.length}, {optfld.decimals}, {allowNull}, {valid}, 1 from [#tMISSING]";
                         break;
                 }
@@ -492,19 +492,19 @@ namespace LansaTra {
 
             // A ParentCountField of "NULL", compared in any case, means the parent keeps no count
             // of detail rows.
-            if (!item.t.ParentCountField.Equals("NULL", StringComparison.InvariantCultureIgnoreCase)) {
+            if (!item.table.ParentCountField.Equals("NULL", StringComparison.InvariantCultureIgnoreCase)) {
                 whereClause = "";
                 foreach (int segNum in dictHdr.keys[0].segments) {
                     if (whereClause.Length > 0) {
                         whereClause += " and ";
                     }
-                    whereClause += $"[{item.t.Name}].[{dict.fields[segNum].fieldName}]=[{item.t.Parent}].[{dictHdr.fields[segNum].fieldName}]";
+                    whereClause += $"[{item.table.Name}].[{dict.fields[segNum].fieldName}]=[{item.table.Parent}].[{dictHdr.fields[segNum].fieldName}]";
                 }
                 // Recounts all detail rows for each parent, not just the ones added. This keeps
                 // the stored count equal to the real row count even if it was off before.
-                string updateCount = $"UPDATE [{item.t.Parent}] SET [{item.t.ParentCountField}]" +
+                string updateCount = $"UPDATE [{item.table.Parent}] SET [{item.table.ParentCountField}]" +
                     "=(SELECT COUNT(*) FROM " +
-                    $"[{item.t.Name}] WHERE {whereClause})";
+                    $"[{item.table.Name}] WHERE {whereClause})";
 
                 ExecuteCommand(sqlTran, updateCount);
             }

@@ -30,7 +30,7 @@ namespace LansaTra
         }
 
         #region Load optional fields
-        private void LoadOptionalFields(string fldValue)
+        private void LoadOptionalFields(string fieldName)
         {
             _optflds = OptFld.GetOptFlds(_conn);
 
@@ -43,12 +43,12 @@ namespace LansaTra
 
             if (cbOptFld.Items.Count > 0)
             {
-                if (fldValue != null)
+                if (fieldName != null)
                 {
                     int i;
                     for (i = 0; i < cbOptFld.Items.Count; i++)
                     {
-                        if (((OptFld)cbOptFld.Items[i]).name.Equals(fldValue, StringComparison.InvariantCultureIgnoreCase))
+                        if (((OptFld)cbOptFld.Items[i]).name.Equals(fieldName, StringComparison.InvariantCultureIgnoreCase))
                         {
                             cbOptFld.SelectedIndex = i;
                             break;

@@ -38,7 +38,7 @@ namespace LansaTra
 
         void CreateFolders()
         {
-            SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
+            SecurityIdentifier authenticatedUsers = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
 
             // Permissions are set only when a folder is created. An existing folder keeps its own.
             if (!Directory.Exists(CompanyFolderPath))
@@ -48,7 +48,7 @@ namespace LansaTra
                 var companyDirSec = dirInfo.GetAccessControl();
                 // With no inheritance flags, authenticated users get Modify on the company folder
                 // itself only.
-                var companyRule = new FileSystemAccessRule(everyone, FileSystemRights.Modify, AccessControlType.Allow);
+                var companyRule = new FileSystemAccessRule(authenticatedUsers, FileSystemRights.Modify, AccessControlType.Allow);
                 companyDirSec.ModifyAccessRule(AccessControlModification.Add, companyRule, out _);
 
                 dirInfo.SetAccessControl(companyDirSec);
@@ -62,7 +62,7 @@ namespace LansaTra
 
                 // InheritOnly with container and object inheritance makes the Modify grant apply
                 // to files and folders created inside, not to the application folder itself.
-                var appRule = new FileSystemAccessRule(everyone, FileSystemRights.Modify, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
+                var appRule = new FileSystemAccessRule(authenticatedUsers, FileSystemRights.Modify, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
                 appDirSec.ModifyAccessRule(AccessControlModification.Add, appRule, out _);
 
                 dirInfo.SetAccessControl(appDirSec);

@@ -33,8 +33,8 @@ namespace LansaTra
             progressBar1.Value = 0;
         }
 
-        public Meter(bool hasCancel, bool hasGuage, string title)
-            : this(hasCancel, hasGuage)
+        public Meter(bool hasCancelButton, bool hasProgressBar, string title)
+            : this(hasCancelButton, hasProgressBar)
         {
             SetTitle(title);
         }

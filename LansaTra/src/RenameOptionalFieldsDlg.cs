@@ -26,7 +26,7 @@ namespace LansaTra
             LoadOptionalFields(null);
         }
 
-        private void LoadOptionalFields(string fldValue)
+        private void LoadOptionalFields(string fieldName)
         {
             _optflds = OptFld.GetOptFlds(_conn);
             cbOptFld.Items.Clear();
@@ -37,14 +37,14 @@ namespace LansaTra
 
             if (_optflds.Count > 0)
             {
-                if (fldValue != null)
+                if (fieldName != null)
                 {
                     int i = 0;
                     for (; i < cbOptFld.Items.Count; i++)
                     {
                         // Names match without regard to case; if none matches, the first item is
                         // selected instead.
-                        if (((OptFld)cbOptFld.Items[i]).name.Equals(fldValue, StringComparison.InvariantCultureIgnoreCase))
+                        if (((OptFld)cbOptFld.Items[i]).name.Equals(fieldName, StringComparison.InvariantCultureIgnoreCase))
                         {
                             cbOptFld.SelectedIndex = i;
                             break;

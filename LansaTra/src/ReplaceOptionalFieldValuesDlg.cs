@@ -32,7 +32,7 @@ namespace LansaTra
             public string TableDescription { get; set; }
             public string LocationDescription { get; set; }
             public string moduleId;
-            public TableElement t;
+            public TableElement table;
             public int recsChanged;
         };
         List<DgvTablesRow> _dgvTablesDataSource;
@@ -294,14 +294,14 @@ namespace LansaTra
 
             foreach (string moduleId in _allOptFldsSetup.Keys)
             {
-                foreach (OptFldSetup optFld in _allOptFldsSetup[moduleId])
+                foreach (OptFldSetup setup in _allOptFldsSetup[moduleId])
                 {
-                    if (optFld.name != optfld.name)
+                    if (setup.name != optfld.name)
                     {
                         continue;
                     }
 
-                    List<string> tables = GetTables(moduleId, optFld.location);
+                    List<string> tables = GetTables(moduleId, setup.location);
                     if (tables == null || tables.Count == 0)
                     {
                         continue;
@@ -316,7 +316,7 @@ namespace LansaTra
                             row.TableDescription += " - " + t.Description;
                         }
 
-                        row.t = t;
+                        row.table = t;
 
                         _dgvTablesDataSource.Add(row);
                     }
@@ -647,19 +647,19 @@ namespace LansaTra
 
         private void ReplaceOptionalFieldValuesToTable(SqlTransaction sqlTran, OptFld optfld, DgvTablesRow item, string currentValue, string newValue, string newSortedValue)
         {
-            MeterSetMessage(string.Format("Replacing optional field value in table {0}...", item.t.Name));
+            MeterSetMessage(string.Format("Replacing optional field value in table {0}...", item.table.Name));
 
             string updateCommand;
 
-            if (item.t.Name.StartsWith("XQ"))
+            if (item.table.Name.StartsWith("XQ"))
             {
                 // Tables whose names start with XQ also carry a SORTEDVAL column, so both columns
                 // are rewritten there; every other table only has VALUE replaced.
-                updateCommand = string.Format("UPDATE [{0}] SET [VALUE]=@newValue, [SORTEDVAL]=@newSortedValue WHERE [OPTFIELD]=@optField and [VALUE]=@currentValue", item.t.Name);
+                updateCommand = string.Format("UPDATE [{0}] SET [VALUE]=@newValue, [SORTEDVAL]=@newSortedValue WHERE [OPTFIELD]=@optField and [VALUE]=@currentValue", item.table.Name);
             }
             else
             {
-                updateCommand = string.Format("UPDATE [{0}] SET [VALUE]=@newValue WHERE [OPTFIELD]=@optField and [VALUE]=@currentValue", item.t.Name);
+                updateCommand = string.Format("UPDATE [{0}] SET [VALUE]=@newValue WHERE [OPTFIELD]=@optField and [VALUE]=@currentValue", item.table.Name);
             }
 
             // Null arguments are sent as empty strings. The row remembers its own count so the

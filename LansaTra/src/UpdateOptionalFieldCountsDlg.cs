@@ -193,7 +193,7 @@ namespace LansaTra
             {
                 sqlTran = _conn.BeginTransaction();
 
-                //processes the tables from optfld.xml
+                //processes the tables from OptFldDescriptors.xml
                 foreach (TableElement optFldTable in modDesc.Tables)
                 {
                     // Cancel is checked only between tables. A running UPDATE is not interrupted,

@@ -75,9 +75,9 @@ namespace LansaTra.Helpers
                 if (attributes.Length > 0)
                 {
                     // Select the first one
-                    System.Reflection.AssemblyProductAttribute titleAttribute = (System.Reflection.AssemblyProductAttribute)attributes[0];
+                    System.Reflection.AssemblyProductAttribute productAttribute = (System.Reflection.AssemblyProductAttribute)attributes[0];
                     // Return its product name
-                    return titleAttribute.Product;
+                    return productAttribute.Product;
                 }
                 // If there was no Product attribute, return an empty string
                 return "";
@@ -104,9 +104,9 @@ namespace LansaTra.Helpers
                 if (attributes.Length > 0)
                 {
                     // Select the first one
-                    System.Reflection.AssemblyCopyrightAttribute titleAttribute = (System.Reflection.AssemblyCopyrightAttribute)attributes[0];
+                    System.Reflection.AssemblyCopyrightAttribute copyrightAttribute = (System.Reflection.AssemblyCopyrightAttribute)attributes[0];
                     // Return its copyright text
-                    return titleAttribute.Copyright;
+                    return copyrightAttribute.Copyright;
                 }
                 // If there was no Copyright attribute, return an empty string
                 return "";
