@@ -246,7 +246,7 @@ namespace LansaTra.DBToolsLib
 
                     case 5:
                         // float(53) is SQL Server's 8-byte double precision.
-                        sb.AppendFormat("[{0}] [float]({1}) NOT NULL, ", fld.fieldName, (ushort)53);
+                        sb.AppendFormat("[{0}] [float]({1}) NOT NULL, ", fld.fieldName, 53);
                         break;
 
                     case 10:
@@ -509,7 +509,7 @@ namespace LansaTra.DBToolsLib
                         dr.GetBytes(0, 0, hdr, 0, 4);
                         // Bytes 2-3 of TABLEDATA hold the total length of the serialized row. A
                         // second read then fetches exactly that many bytes.
-                        ushort reclen = (ushort)BitConverter.ToUInt16(hdr, 2);
+                        ushort reclen = BitConverter.ToUInt16(hdr, 2);
 
                         // get the entire DATADICT.TABLEDATA
                         byte[] tblrec = new byte[reclen];
@@ -543,8 +543,8 @@ namespace LansaTra.DBToolsLib
 
             int ndx = 0;
 
-            ushort wHeaderLength = (ushort)BitConverter.ToUInt16(tblrec, ndx);ndx += 2;
-            ushort wRecordLength = (ushort)BitConverter.ToUInt16(tblrec, ndx);ndx += 2;
+            ushort wHeaderLength = BitConverter.ToUInt16(tblrec, ndx);ndx += 2;
+            ushort wRecordLength = BitConverter.ToUInt16(tblrec, ndx);ndx += 2;
 
             // The header at offset 4 is 22 bytes: an 8-byte name followed by seven ushorts. Key
             // entries start at offset 26.
@@ -553,11 +553,11 @@ namespace LansaTra.DBToolsLib
             string tableName = Utility.BytesToString(tblrec, ndx, 8);
             dcttbl.tableName = tableName.Trim();
             ndx += 8;
-            dcttbl.reclen = (ushort)BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
-            dcttbl.numFields = (ushort)BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
-            dcttbl.numKeys = (ushort)BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
-            dcttbl.flgs = (ushort)BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
-            dcttbl.firstAuditFld = (ushort)BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
+            dcttbl.reclen = BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
+            dcttbl.numFields = BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
+            dcttbl.numKeys = BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
+            dcttbl.flgs = BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
+            dcttbl.firstAuditFld = BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
             ndx += 4; // skip audit off and total keyed fields
 
             // read the list of keys
@@ -565,12 +565,12 @@ namespace LansaTra.DBToolsLib
             for (int k = 0; k < dcttbl.numKeys; k++)
             {
                 DCTKEY key = new DCTKEY();
-                key.flgs = (ushort)BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
-                key.numSegments = (ushort)BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
+                key.flgs = BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
+                key.numSegments = BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
                 key.segments = new ushort[key.numSegments];
                 for (int i = 0; i < key.numSegments; i++)
                 {
-                    key.segments[i] = (ushort)BitConverter.ToUInt16(tblrec, ndx);
+                    key.segments[i] = BitConverter.ToUInt16(tblrec, ndx);
                     ndx += 2;
                 }
                 // Each key slot always holds 10 segment ordinals (24 bytes per key), so unused
@@ -591,10 +591,10 @@ namespace LansaTra.DBToolsLib
                 string fieldName = Utility.BytesToString(tblrec, ndx, 10);
                 fld.fieldName = fieldName.Trim();
                 ndx += 10;
-                fld.offset = (UInt16)BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
-                fld.length = (UInt16)BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
-                fld.type = (UInt16)BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
-                fld.numDecimals = (UInt16)BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
+                fld.offset = BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
+                fld.length = BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
+                fld.type = BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
+                fld.numDecimals = BitConverter.ToUInt16(tblrec, ndx); ndx += 2;
                 dcttbl.fields[i] = fld;  // add the structure to the array
             }
 
@@ -735,9 +735,7 @@ namespace LansaTra.DBToolsLib
 
             }
             
-            string result = String.Format(selectFormat, fieldlist, dcttbl.tableName.ToUpper(), keylist);
-
-            return result;
+            return String.Format(selectFormat, fieldlist, dcttbl.tableName.ToUpper(), keylist);
         }
 
 
@@ -751,14 +749,11 @@ namespace LansaTra.DBToolsLib
         {
             // The count is not filtered by schema, so a same-named table in any schema counts.
             string sqlText = "select count(*) from INFORMATION_SCHEMA.TABLES where TABLE_TYPE='BASE TABLE' and TABLE_NAME = @TABLENAME";
-            bool result = false;
 
             SqlCommand cmd = new SqlCommand(sqlText, conn);
             cmd.CommandTimeout = 0;
             cmd.Parameters.AddWithValue("@TABLENAME", (object)tableName ?? DBNull.Value);
-            result = Convert.ToInt32(cmd.ExecuteScalar()) > 0;
-
-            return result;
+            return Convert.ToInt32(cmd.ExecuteScalar()) > 0;
         }
 
 

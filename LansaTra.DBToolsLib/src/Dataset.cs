@@ -581,8 +581,8 @@ namespace LansaTra.DBToolsLib
 
             // Example: 5 March 2024 gives "MAR-05-2024".
             string date = getMonthAbbrev(DateTime.Today.Month) + "-" +
-                (DateTime.Today.ToString("dd-yyyy"));
-            string time = (DateTime.Now.ToString("HH:mm:ss"));
+                DateTime.Today.ToString("dd-yyyy");
+            string time = DateTime.Now.ToString("HH:mm:ss");
             string fmt = format == DataFormat.CSV ? "CSV" : "REC";
 
             // write each value

@@ -44,10 +44,10 @@ namespace LansaTra.DBToolsLib {
     private char[] _fieldBuffer = new char[SIZEOF_FIELD_BUFFER];
 
     // support for parsing CSV for reading
-    private const char CH_QUOTE = (char)34;
-    private const char CH_COMMA = (char)44;
-    private const char CH_CR    = (char)13;
-    private const char CH_LF    = (char)10;
+    private const char CH_QUOTE = '"';
+    private const char CH_COMMA = ',';
+    private const char CH_CR    = '\r';
+    private const char CH_LF    = '\n';
 
 
     /// <summary>
@@ -66,7 +66,7 @@ namespace LansaTra.DBToolsLib {
       _filename      = dataset.getTableDataFile(tableName);        
       // One slot per dictionary field. Each Read overwrites the slots in place, so values from a
       // row are valid only until the next Read.
-      _fieldValues   = new object[(int)_dcttbl.numFields];
+      _fieldValues   = new object[_dcttbl.numFields];
 
       if (File.Exists(_filename)) {                
         // Packs today as year*10000 + month*100 + day, an eight-digit integer in the same layout
@@ -165,8 +165,7 @@ namespace LansaTra.DBToolsLib {
           _reader = null;
         }
       }
-      if (_fieldValues != null)
-        _fieldValues = null;
+      _fieldValues = null;
       _open = false;
     }
 
@@ -220,7 +219,7 @@ namespace LansaTra.DBToolsLib {
       // is used as a read count.
       if (inbuflen < 0 || inbuflen > _encodedRecord.Length)
         throw new ApplicationException("Error with formatting of " + _filename);
-      bytesRead = _filestrInput.Read(_encodedRecord, 0, (int)inbuflen);
+      bytesRead = _filestrInput.Read(_encodedRecord, 0, inbuflen);
       if (bytesRead != inbuflen)
         throw new ApplicationException("Error with formatting of " + _filename);
 
@@ -509,7 +508,7 @@ namespace LansaTra.DBToolsLib {
     /// the field count check.
     /// </summary>
     private List<string> ReadCsvLine() {      
-      List<string> currLine = new List<string>((int)_dcttbl.numFields);
+      List<string> currLine = new List<string>(_dcttbl.numFields);
 
       bool endLine = false;
       while (!endLine) {
@@ -556,7 +555,7 @@ namespace LansaTra.DBToolsLib {
               eol = true;
               // A CR followed by LF is consumed as one line end, so the next row does not start
               // with an empty field.
-              if (ch == CH_CR && _reader.Peek() == (int)CH_LF) {
+              if (ch == CH_CR && _reader.Peek() == CH_LF) {
                 _reader.Read(); // ch == CH_LF, consume it
               }
               return new string(_fieldBuffer, 0, posn);
@@ -579,7 +578,7 @@ namespace LansaTra.DBToolsLib {
             return new string(_fieldBuffer, 0, posn);
           if (ch == CH_CR || ch == CH_LF) {
             eol = true;
-            if (ch == CH_CR && _reader.Peek() == (int)CH_LF) {
+            if (ch == CH_CR && _reader.Peek() == CH_LF) {
               _reader.Read(); // ch == CH_LF, consume it
             }
             return new string(_fieldBuffer, 0, posn);
@@ -805,7 +804,7 @@ namespace LansaTra.DBToolsLib {
     public string GetString(int i) {
       switch (_dcttbl.fields[i].type) {
         case DCTFIELD.FIELD_TYPE_CHAR: {
-          return (string)((string)_fieldValues[i]).Clone();
+          return (string)_fieldValues[i];
         }
 
         // Packed dates and times are turned into text through the formatters below.

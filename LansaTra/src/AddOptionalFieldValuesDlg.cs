@@ -250,8 +250,7 @@ namespace LansaTra {
                 cmd.Transaction = sqlTran;
                 cmd.Parameters.AddRange(parameters);
                 System.Console.WriteLine(cmd.CommandText);
-                int result = cmd.ExecuteNonQuery();
-                return result;
+                return cmd.ExecuteNonQuery();
             }
         }
 

@@ -247,7 +247,7 @@ namespace LansaTra
                 // Returns true after a cancelled rollback as well. Only an exception returns
                 // false.
                 return true;
-            } // try
+            }
             catch (Exception ex)
             {
                 string msg = "The following error occured:"
@@ -280,11 +280,9 @@ namespace LansaTra
 
             MeterSetMessage($"Resizing optional field {optfld.name} in table {tablename}...");
 
-            string command;
-
             // Closing brackets in the table name are doubled so it stays one quoted identifier.
             // The field name goes in as a parameter.
-            command = $"UPDATE [{tablename.Replace("]", "]]")}] SET [LENGTH]={newLength}";
+            string command = $"UPDATE [{tablename.Replace("]", "]]")}] SET [LENGTH]={newLength}";
 
             // Stored values are cut only when shortening, and only in the VALUE or SORTEDVAL
             // columns the table actually has. Lengthening changes LENGTH alone.
@@ -303,9 +301,8 @@ namespace LansaTra
 
             command += " WHERE [OPTFIELD]=@optfield";
 
-            int numUpdated = ExecuteCommand(sqlTran, command, new SqlParameter("@optfield", optfld.name));
             // Running total across all tables, reset in btnProcess_Click before each run.
-            this._numRecordsChanged += numUpdated;
+            _numRecordsChanged += ExecuteCommand(sqlTran, command, new SqlParameter("@optfield", optfld.name));
         }
 
         #region Meter

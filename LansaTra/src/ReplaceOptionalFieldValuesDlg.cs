@@ -665,10 +665,10 @@ namespace LansaTra
             // Null arguments are sent as empty strings. The row remembers its own count so the
             // caller can total it across tables.
             item.recsChanged = ExecuteCommand(sqlTran, updateCommand,
-                new SqlParameter("@newValue", (object)newValue ?? string.Empty),
-                new SqlParameter("@newSortedValue", (object)newSortedValue ?? string.Empty),
-                new SqlParameter("@optField", (object)optfld.name ?? string.Empty),
-                new SqlParameter("@currentValue", (object)currentValue ?? string.Empty));
+                new SqlParameter("@newValue", newValue ?? string.Empty),
+                new SqlParameter("@newSortedValue", newSortedValue ?? string.Empty),
+                new SqlParameter("@optField", optfld.name ?? string.Empty),
+                new SqlParameter("@currentValue", currentValue ?? string.Empty));
         }
 
         /// <summary>
@@ -924,7 +924,7 @@ namespace LansaTra
         /// </summary>
         private void tbValue_Validating(object sender, CancelEventArgs e)
         {
-            string text = tbValue.Text.TrimEnd(new char[] { });
+            string text = tbValue.Text.TrimEnd();
 
             if (!IsValidValue(text))
             {
@@ -940,7 +940,7 @@ namespace LansaTra
         {
             if (cbValue.SelectedIndex == -1)
             {
-                string text = cbValue.Text.TrimEnd(new char[] { });
+                string text = cbValue.Text.TrimEnd();
 
                 if (!IsValidValue(text))
                 {
@@ -957,7 +957,7 @@ namespace LansaTra
 
         private void tbNewValue_Validating(object sender, CancelEventArgs e)
         {
-            string text = tbNewValue.Text.TrimEnd(new char[] { });
+            string text = tbNewValue.Text.TrimEnd();
 
             if (!IsValidValue(text))
             {
@@ -969,7 +969,7 @@ namespace LansaTra
         {
             if (cbNewValue.SelectedIndex == -1)
             {
-                string text = cbNewValue.Text.TrimEnd(new char[] { });
+                string text = cbNewValue.Text.TrimEnd();
 
                 if (!IsValidValue(text))
                 {

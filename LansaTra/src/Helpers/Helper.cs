@@ -131,14 +131,9 @@ namespace LansaTra.Helpers
                 // Build counts days since 2000-01-01, and Revision counts two-second steps since
                 // midnight. For example, 1.0.6000.21600 gives 2016-06-05 12:00:00.
                 Version ver = new Version(AssemblyVersion);
-                DateTime dt = new DateTime(2000, 1, 1);
-                {
-                    // An assembly version without build and revision parts gives -1 for both,
-                    // which yields a date before 2000.
-                    System.TimeSpan ts = new System.TimeSpan(ver.Build, 0, 0, ver.Revision * 2);
-                    dt = dt.Add(ts);
-                }
-                return dt;
+                // An assembly version without build and revision parts gives -1 for both, which
+                // yields a date before 2000.
+                return new DateTime(2000, 1, 1).Add(new TimeSpan(ver.Build, 0, 0, ver.Revision * 2));
             }
         }
     }
