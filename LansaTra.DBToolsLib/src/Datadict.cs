@@ -219,37 +219,37 @@ namespace LansaTra.DBToolsLib
 
                 switch (fld.type)
                 {
-                    case 1:
+                    case DCTFIELD.FIELD_TYPE_CHAR:
                         sb.AppendFormat("[{0}] [char]({1}) NOT NULL, ", fld.fieldName, fld.length);
                         break;
 
-                    case 2:
+                    case DCTFIELD.FIELD_TYPE_BINARY:
                         sb.AppendFormat("[{0}] [binary]({1}) NOT NULL, ", fld.fieldName, fld.length);
                         break;
 
-                    case 3:
-                    case 4:
-                    case 6:
+                    case DCTFIELD.FIELD_TYPE_DATE:
+                    case DCTFIELD.FIELD_TYPE_TIME:
+                    case DCTFIELD.FIELD_TYPE_DECIMAL:
                         // Precision is twice the stored byte length minus one. For example,
                         // AUDTDATE with length 5 becomes decimal(9,0).
                         sb.AppendFormat("[{0}] [decimal]({1},{2}) NOT NULL, ", fld.fieldName, fld.length * 2 - 1, fld.numDecimals);
                         break;
 
-                    case 7:
-                    case 9:
+                    case DCTFIELD.FIELD_TYPE_INT16:
+                    case DCTFIELD.FIELD_TYPE_UINT16:
                         sb.AppendFormat("[{0}] [smallint] NOT NULL, ", fld.fieldName);
                         break;
 
-                    case 8:
+                    case DCTFIELD.FIELD_TYPE_INT32:
                         sb.AppendFormat("[{0}] [int] NOT NULL, ", fld.fieldName);
                         break;
 
-                    case 5:
+                    case DCTFIELD.FIELD_TYPE_DOUBLE:
                         // float(53) is SQL Server's 8-byte double precision.
                         sb.AppendFormat("[{0}] [float]({1}) NOT NULL, ", fld.fieldName, 53);
                         break;
 
-                    case 10:
+                    case DCTFIELD.FIELD_TYPE_INT64:
                         sb.AppendFormat("[{0}] [bigint] NOT NULL, ", fld.fieldName);
                         break;
 
@@ -388,15 +388,15 @@ namespace LansaTra.DBToolsLib
             };
 
             DCTFIELD[] fields = new DCTFIELD[] {
-                new DCTFIELD() { fieldName = "SELECTOR", type = 1, length = 2, numDecimals = 0, offset = 0 },
-                new DCTFIELD() { fieldName = "SEQUENCE", type = 1, length = 2, numDecimals = 0, offset = 0 },
-                new DCTFIELD() { fieldName = "AUDTDATE", type = 3, length = 5, numDecimals = 0, offset = 0 },
-                new DCTFIELD() { fieldName = "AUDTTIME", type = 4, length = 5, numDecimals = 0, offset = 0 },
-                new DCTFIELD() { fieldName = "AUDTUSER", type = 1, length = 8, numDecimals = 0, offset = 0 },
-                new DCTFIELD() { fieldName = "AUDTORG", type = 1, length = 6, numDecimals = 0, offset = 0 },
-                new DCTFIELD() { fieldName = "PGMID", type = 1, length = 2, numDecimals = 0, offset = 0 },
-                new DCTFIELD() { fieldName = "PGMVER", type = 1, length = 3, numDecimals = 0, offset = 0 },
-                new DCTFIELD() { fieldName = "DATALEVEL", type = 7, length = 2, numDecimals = 0, offset = 0 },
+                new DCTFIELD() { fieldName = "SELECTOR", type = DCTFIELD.FIELD_TYPE_CHAR, length = 2, numDecimals = 0, offset = 0 },
+                new DCTFIELD() { fieldName = "SEQUENCE", type = DCTFIELD.FIELD_TYPE_CHAR, length = 2, numDecimals = 0, offset = 0 },
+                new DCTFIELD() { fieldName = "AUDTDATE", type = DCTFIELD.FIELD_TYPE_DATE, length = 5, numDecimals = 0, offset = 0 },
+                new DCTFIELD() { fieldName = "AUDTTIME", type = DCTFIELD.FIELD_TYPE_TIME, length = 5, numDecimals = 0, offset = 0 },
+                new DCTFIELD() { fieldName = "AUDTUSER", type = DCTFIELD.FIELD_TYPE_CHAR, length = 8, numDecimals = 0, offset = 0 },
+                new DCTFIELD() { fieldName = "AUDTORG", type = DCTFIELD.FIELD_TYPE_CHAR, length = 6, numDecimals = 0, offset = 0 },
+                new DCTFIELD() { fieldName = "PGMID", type = DCTFIELD.FIELD_TYPE_CHAR, length = 2, numDecimals = 0, offset = 0 },
+                new DCTFIELD() { fieldName = "PGMVER", type = DCTFIELD.FIELD_TYPE_CHAR, length = 3, numDecimals = 0, offset = 0 },
+                new DCTFIELD() { fieldName = "DATALEVEL", type = DCTFIELD.FIELD_TYPE_INT16, length = 2, numDecimals = 0, offset = 0 },
             };
 
             // Fields are laid out back to back. The offsets come out as 0, 2, 4, 9, 14, 22, 28,
@@ -505,8 +505,8 @@ namespace LansaTra.DBToolsLib
                     while (dr.Read())
                     {
                         // get the table record length
-                        byte[] hdr = new byte[4];
-                        dr.GetBytes(0, 0, hdr, 0, 4);
+                        byte[] hdr = new byte[OFFSET_TABLE_INFO];
+                        dr.GetBytes(0, 0, hdr, 0, OFFSET_TABLE_INFO);
                         // Bytes 2-3 of TABLEDATA hold the total length of the serialized row. A
                         // second read then fetches exactly that many bytes.
                         ushort reclen = BitConverter.ToUInt16(hdr, 2);

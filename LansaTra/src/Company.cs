@@ -102,16 +102,16 @@ namespace LansaTra
             // ToDictionary throws if a table lists the same field name twice.
             var ddflds = table.fields.ToDictionary(fld => fld.fieldName);
 
-            if (!FieldIs("OPTFIELD", ddflds, 1, 12))
+            if (!FieldIs("OPTFIELD", ddflds, DCTFIELD.FIELD_TYPE_CHAR, 12))
                 return false;
 
-            if (!FieldIs("TYPE", ddflds, 7, 2))
+            if (!FieldIs("TYPE", ddflds, DCTFIELD.FIELD_TYPE_INT16, 2))
                 return false;
 
-            if (!FieldIs("LENGTH", ddflds, 7, 2))
+            if (!FieldIs("LENGTH", ddflds, DCTFIELD.FIELD_TYPE_INT16, 2))
                 return false;
 
-            if (!FieldIs("DECIMALS", ddflds, 7, 2))
+            if (!FieldIs("DECIMALS", ddflds, DCTFIELD.FIELD_TYPE_INT16, 2))
                 return false;
 
             return true;
